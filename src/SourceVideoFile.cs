@@ -131,6 +131,7 @@ namespace VideoMix.Domain
             {
                 fadeIn = value;
                 NotifyPropertyChanged(nameof(FadeIn));
+                NotifyPropertyChanged(nameof(FadeInSec));
             }
         }
 
@@ -144,6 +145,7 @@ namespace VideoMix.Domain
             {
                 fadeOut = value;
                 NotifyPropertyChanged(nameof(FadeOut));
+                NotifyPropertyChanged(nameof(FadeOutSec));
             }
         }
 
