@@ -27,10 +27,10 @@ namespace VideoMix.Example
 
                 foreach (var path in args)
                 {
+                    Logger.Info("Clip {0}", path);
                     var clip = new SourceVideoFile(path) { Name = Path.GetFileName(path) };
                     var info = await ffmpeg.GetFileInfo(clip.Path);
                     clip.Duration = TimeSpan.FromSeconds(double.Parse((string)info["format"]["duration"], CultureInfo.InvariantCulture));
-                    Logger.Info("Clip {0}: {1} s", clip.Name, clip.DurationSec);
 
                     var part = await ffmpeg.MakeTrimAndScaleAndFade(clip.Path, clip.TrimStartSec, clip.TrimEndFromBeginSec,
                         settings.Scale, clip.FadeInSec, clip.FadeOutSec, clip.DurationSec, false);

@@ -22,6 +22,8 @@ namespace VideoMix.Domain.Tests
 
         public Clips()
         {
+            // Every temp file that FfMpeg writes lands in this folder and goes with it.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
             Run($"-f lavfi -i testsrc=size=320x240:rate=25:duration=3 -f lavfi -i sine=frequency=440:duration=3 -c:v libx264 -pix_fmt yuv420p -c:a aac \"{Video}\"");
             Run($"-f lavfi -i color=black:size=160x120 -frames:v 1 \"{Png}\"");
         }
@@ -49,6 +51,7 @@ namespace VideoMix.Domain.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Directory.Delete(Folder, true);
         }
     }
