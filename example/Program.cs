@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using VideoMix.Domain;
@@ -30,7 +29,7 @@ namespace VideoMix.Example
                     Logger.Info("Clip {0}", path);
                     var clip = new SourceVideoFile(path) { Name = Path.GetFileName(path) };
                     var info = await ffmpeg.GetFileInfo(clip.Path);
-                    clip.Duration = TimeSpan.FromSeconds(double.Parse((string)info["format"]["duration"], CultureInfo.InvariantCulture));
+                    clip.Duration = TimeSpan.FromSeconds((double)info["format"]["duration"]);
 
                     var part = await ffmpeg.MakeTrimAndScaleAndFade(clip.Path, clip.TrimStartSec, clip.TrimEndFromBeginSec,
                         settings.Scale, clip.FadeInSec, clip.FadeOutSec, clip.DurationSec, false);
