@@ -14,6 +14,7 @@ namespace VideoMix.Domain.Tests
 {
     public class Clips : IDisposable
     {
+        private readonly string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         public FfMpeg FfMpeg { get; } = new FfMpeg();
         public string Folder { get; } = Directory.CreateTempSubdirectory("videomix").FullName;
         public string Video => Path.Combine(Folder, "clip.mp4");
@@ -51,7 +52,7 @@ namespace VideoMix.Domain.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
             Directory.Delete(Folder, true);
         }
     }

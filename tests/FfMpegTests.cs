@@ -27,11 +27,11 @@ namespace VideoMix.Domain.Tests
             Assert.Equal(height, (int)Stream(info, "video")["height"]);
         }
 
-        private static async Task AssertJpeg(TempFile file, JObject info, int width, int height)
+        private async Task AssertJpeg(TempFile file, int width, int height)
         {
             var bytes = await File.ReadAllBytesAsync(file.Path);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes[..2]);
-            AssertSize(info, width, height);
+            AssertSize(await Info(file), width, height);
         }
 
         [Fact]
@@ -47,14 +47,14 @@ namespace VideoMix.Domain.Tests
         public async Task GetThumbnail_WritesOneJpegFrame()
         {
             var thumb = await ffmpeg.GetThumbnail(clips.Video, 1.5);
-            await AssertJpeg(thumb, await Info(thumb), 320, 240);
+            await AssertJpeg(thumb, 320, 240);
         }
 
         [Fact]
         public async Task GetWaveform_Writes720x100Jpeg()
         {
             var wave = await ffmpeg.GetWaveform(clips.Video);
-            await AssertJpeg(wave, await Info(wave), 720, 100);
+            await AssertJpeg(wave, 720, 100);
         }
 
         [Fact]
