@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static System.FormattableString;
 
 namespace VideoMix.Domain
 {
@@ -67,7 +68,7 @@ namespace VideoMix.Domain
 
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",
-                $"-ss {atSecond}",
+                Invariant($"-ss {atSecond}"),
                 $"-i \"{path}\"",
                 $"-frames:v 1",
                 $"-f mjpeg",
@@ -148,7 +149,7 @@ namespace VideoMix.Domain
             else if (fade == FadeType.Out)
                 tp = "out";
 
-            return $"{mode}=type={tp}:start_time={startTime}:duration={duration}";
+            return Invariant($"{mode}=type={tp}:start_time={startTime}:duration={duration}");
         }
 
         private string makeFadeInOutFilter(FilterType type, double fadeIn, double fadeOut, double length)
@@ -199,9 +200,9 @@ namespace VideoMix.Domain
 
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",
-                $"-ss {trimStart}",
+                Invariant($"-ss {trimStart}"),
                 $"-i \"{vf}\"",
-                $"-to {trimEnd - trimStart}",
+                Invariant($"-to {trimEnd - trimStart}"),
                 $"-f {internalFormat}",
                 $"{GetQualityFormat(preview)}",
                 $"-y \"{tmp.Path}\""
@@ -246,9 +247,9 @@ namespace VideoMix.Domain
 
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",
-                $"-ss {trimStart}",
+                Invariant($"-ss {trimStart}"),
                 $"-i \"{vf}\"",
-                $"-to {trimEnd - trimStart}",
+                Invariant($"-to {trimEnd - trimStart}"),
                 (fadeIn != 0 || fadeOut != 0) ? fadefilter : resizefilter,
                 $"{GetQualityFormat(preview)}",
                 $"{GetAudioFormat()}",
@@ -283,9 +284,9 @@ namespace VideoMix.Domain
 
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",
-                $"-ss {trimStart}",
+                Invariant($"-ss {trimStart}"),
                 $"-i \"{vf}\"",
-                $"-to {trimEnd - trimStart}",
+                Invariant($"-to {trimEnd - trimStart}"),
                 $"-vf \"scale='min(320,iw)':'min(240,ih)'\"",
                 $"-f {internalFormat}",
                 $"{GetQualityFormat(preview)}",
@@ -406,8 +407,8 @@ namespace VideoMix.Domain
                 $"--type wav",
                 $"\"{tmp.Path}\"",
                 $"pitch {pitch}",
-                $"tempo {tempo}",
-                $"vol {volume}"
+                Invariant($"tempo {tempo}"),
+                Invariant($"vol {volume}")
             };
 
             try
@@ -439,7 +440,7 @@ namespace VideoMix.Domain
                 $"-hide_banner -loglevel error",
                 $"-i \"{vf}\"",
                 $"-an",
-                $"-filter:v \"setpts={speed}*PTS\"",
+                Invariant($"-filter:v \"setpts={speed}*PTS\""),
                 $"{GetQualityFormat(preview)}",
                 $"-f {internalFormat}",
                 $"-y \"{tmp.Path}\""
@@ -463,7 +464,7 @@ namespace VideoMix.Domain
             else if (tempo == 4)
                 return "atempo=2,atempo=2";
             else
-                return $"atempo={tempo}";
+                return Invariant($"atempo={tempo}");
         }
 
 
@@ -477,8 +478,8 @@ namespace VideoMix.Domain
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",
                 $"-i \"{vf}\"",
-                $"-filter:a \"aformat=channel_layouts=stereo,volume={vol},{getAudioTempoFilter(tempo)}\"",
-                $"-filter:v \"setpts={speed}*PTS\"",
+                Invariant($"-filter:a \"aformat=channel_layouts=stereo,volume={vol},{getAudioTempoFilter(tempo)}\""),
+                Invariant($"-filter:v \"setpts={speed}*PTS\""),
                 $"{GetQualityFormat(preview)}",
                 $"{GetAudioFormat()}",
                 $"-f {internalFormat}",
@@ -530,17 +531,17 @@ namespace VideoMix.Domain
 
             var filters = new List<string>()
             {
-                $"[0:v]trim=start=0:end={offset},setpts=PTS-STARTPTS[firstclip]",
-                $"[1:v]trim=start={duration},setpts=PTS-STARTPTS[secondclip]",
-                $"[0:v]trim=start={offset},setpts=PTS-STARTPTS[fadeoutsrc]",
-                $"[1:v]trim=start=0:end={duration},setpts=PTS-STARTPTS[fadeinsrc]",
-                $"[fadeinsrc]format=pix_fmts=yuva420p,fade=t=in:st=0:d={duration}:alpha=1[fadein]",
-                $"[fadeoutsrc]format=pix_fmts=yuva420p,fade=t=out:st=0:d={duration}:alpha=1[fadeout]",
+                Invariant($"[0:v]trim=start=0:end={offset},setpts=PTS-STARTPTS[firstclip]"),
+                Invariant($"[1:v]trim=start={duration},setpts=PTS-STARTPTS[secondclip]"),
+                Invariant($"[0:v]trim=start={offset},setpts=PTS-STARTPTS[fadeoutsrc]"),
+                Invariant($"[1:v]trim=start=0:end={duration},setpts=PTS-STARTPTS[fadeinsrc]"),
+                Invariant($"[fadeinsrc]format=pix_fmts=yuva420p,fade=t=in:st=0:d={duration}:alpha=1[fadein]"),
+                Invariant($"[fadeoutsrc]format=pix_fmts=yuva420p,fade=t=out:st=0:d={duration}:alpha=1[fadeout]"),
                 $"[fadein]fifo[fadeinfifo]",
                 $"[fadeout]fifo[fadeoutfifo]",
                 $"[fadeoutfifo][fadeinfifo]overlay[crossfade]",
                 $"[firstclip][crossfade][secondclip]concat=n=3[video]",
-                $"[0:a][1:a]acrossfade=d={duration},aformat=channel_layouts=stereo,aresample=sample_rate=48000[audio]"
+                Invariant($"[0:a][1:a]acrossfade=d={duration},aformat=channel_layouts=stereo,aresample=sample_rate=48000[audio]")
             };
 
             return string.Join("; ", filters);

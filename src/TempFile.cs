@@ -52,6 +52,7 @@ namespace VideoMix.Domain
         public static TempFile WithExtension(string ext)
         {
             var file = new TempFile();
+            File.Delete(file.Path);
             file.Path = System.IO.Path.ChangeExtension(file.Path, ext);
             return file;
         }

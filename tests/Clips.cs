@@ -41,7 +41,7 @@ namespace VideoMix.Domain.Tests
         public double MeanLuma(string path, double atSecond)
         {
             var raw = Path.Combine(Folder, "frame.gray");
-            Run($"-ss {atSecond} -i \"{path}\" -frames:v 1 -vf crop=iw/4:ih/4 -f rawvideo -pix_fmt gray \"{raw}\"");
+            Run(FormattableString.Invariant($"-ss {atSecond} -i \"{path}\" -frames:v 1 -vf crop=iw/4:ih/4 -f rawvideo -pix_fmt gray \"{raw}\""));
             return File.ReadAllBytes(raw).Average(b => (double)b);
         }
 

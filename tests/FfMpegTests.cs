@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -17,6 +18,8 @@ namespace VideoMix.Domain.Tests
         {
             this.clips = clips;
             ffmpeg = clips.FfMpeg;
+            // As on an Italian desktop: fractional seconds must still reach ffmpeg with a point.
+            CultureInfo.CurrentCulture = new CultureInfo("it-IT");
         }
 
         private Task<JObject> Info(TempFile file) => ffmpeg.GetFileInfo(file.Path);
@@ -68,7 +71,7 @@ namespace VideoMix.Domain.Tests
         [Fact]
         public async Task MakeFadeVideo_FadesInFromBlack()
         {
-            var faded = await ffmpeg.MakeFadeVideo(clips.Video, 1, 1, 3, true);
+            var faded = await ffmpeg.MakeFadeVideo(clips.Video, 0.5, 0.5, 3, true);
             Assert.InRange(clips.MeanLuma(faded.Path, 0), 0, 20);
             Assert.InRange(clips.MeanLuma(faded.Path, 1.5), 40, 255);
             Assert.InRange(Duration(await Info(faded)), 2.9, 3.1);
@@ -100,8 +103,8 @@ namespace VideoMix.Domain.Tests
         public async Task MakeTrimAndScale_old_CapsAt320x240()
         {
             var large = await ffmpeg.ReScale(clips.Video, Resolution.s640x480, true);
-            var info = await Info(await ffmpeg.MakeTrimAndScale_old(large.Path, 1, 2, Resolution.s640x480, true));
-            Assert.InRange(Duration(info), 0.9, 1.1);
+            var info = await Info(await ffmpeg.MakeTrimAndScale_old(large.Path, 0.5, 2, Resolution.s640x480, true));
+            Assert.InRange(Duration(info), 1.4, 1.6);
             AssertSize(info, 320, 240);
         }
 
@@ -178,8 +181,8 @@ namespace VideoMix.Domain.Tests
         [Fact]
         public async Task Crossfade_OverlapsTwoClips()
         {
-            var info = await Info(await ffmpeg.Crossfade(clips.Video, clips.Video, 1, 3, true));
-            Assert.InRange(Duration(info), 4.9, 5.1);
+            var info = await Info(await ffmpeg.Crossfade(clips.Video, clips.Video, 0.5, 3, true));
+            Assert.InRange(Duration(info), 5.4, 5.6);
             Assert.NotNull(Stream(info, "audio"));
         }
 

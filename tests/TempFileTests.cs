@@ -30,6 +30,7 @@ namespace VideoMix.Domain.Tests
             var copy = source.CopyWithExtension("jpg");
 
             Assert.Equal(".jpg", Path.GetExtension(copy.Path));
+            Assert.False(File.Exists(Path.ChangeExtension(copy.Path, null)));
             Assert.Equal("frame", File.ReadAllText(copy.Path));
             Assert.Equal("frame", File.ReadAllText(source.Path));
             File.Delete(source.Path);
