@@ -547,11 +547,11 @@ namespace VideoMix.Domain
             return string.Join("; ", filters);
         }
 
-        public async Task<TempFile> Crossfade(string v1, string v2, double crossfade, double lenght1, bool preview)
+        public async Task<TempFile> Crossfade(string v1, string v2, double crossfade, double length1, bool preview)
         {
             TempFile tmp = new TempFile();
 
-            var ffilter = makeCrossFadeFilter(crossfade, lenght1);
+            var ffilter = makeCrossFadeFilter(crossfade, length1);
 
             var args = new List<string>() {
                 $"-hide_banner -loglevel error",

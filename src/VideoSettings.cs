@@ -69,8 +69,7 @@ namespace VideoMix.Domain
                 var json = File.ReadAllText(file);
                 // Json.NET fills the instance through the public setters, which raise change
                 // notices before any handler can be attached.
-                var settings = JsonConvert.DeserializeObject<VideoSettings>(json);
-                return settings;
+                return JsonConvert.DeserializeObject<VideoSettings>(json);
             }
             catch
             {
